@@ -667,3 +667,56 @@ public class ImageInfo : MonoBehaviour
     public int i;
     public int s;
 }
+
+[System.Serializable]
+public class DataInfo
+{
+    public JsonInfo[] J_Info;
+    public string Title;
+}
+[System.Serializable]
+public class JsonInfo
+{
+    public string Main;
+    public List<Movie_Class> M_Class = new List<Movie_Class>();
+}
+[System.Serializable]
+public class Movie_Class
+{
+    public string title;
+    public string ImagePath;
+    public string urlPath;
+}
+[System.Serializable]
+public class GroupInfo
+{
+    public DisplayUGUI mainPlayer;
+    public GameObject PlayPage;
+    public Text PlayMovieName;
+    public GameObject Player_Btn;
+}
+[System.Serializable]
+public class MoviePos
+{
+    public List<RectTransform> Group_pos = new List<RectTransform>();
+}
+[System.Serializable]
+public class AVProClass
+{
+    public List<AvProGroup> avproGroup = new List<AvProGroup>();
+}
+[System.Serializable]
+public class AvProGroup
+{
+    public List<MediaPlayer> _media = new List<MediaPlayer>();
+}
+[System.Serializable]
+public class MainButtonGroup
+{
+    public List<GameObject> _button = new List<GameObject>();
+}
+[System.Serializable]
+public class Video_Class
+{
+    public List<GameObject> _Video = new List<GameObject>();
+}
