@@ -64,7 +64,6 @@ public static class Example
         ctrl.MediaPlayer_Pre.tag = "AVPro Media";
         ctrl.mm = ctrl.MediaPlayer_Pre.AddComponent<MediaPlayer>();
         ctrl.MainButton_Pre = Make("MainButton_Pre", prefabs.transform);
-        ctrl.MainButton_Pre.AddComponent<Image>();
         ctrl.MainButton_Pre.AddComponent<Button>();
         Make("Text", ctrl.MainButton_Pre.transform).AddComponent<Text>();
         ctrl.MovieGroup_Pre = Make("MovieGroup_Pre", prefabs.transform);
@@ -74,6 +73,7 @@ public static class Example
         ctrl.TxtColor_Idel = new Color32(128, 128, 128, 255);
         ctrl.TextImage_Click = new Sprite { name = "TextImage_Click" };
         ctrl.TextImage_Idel = new Sprite { name = "TextImage_Idel" };
+        ctrl.MainButton_Pre.AddComponent<Image>().sprite = ctrl.TextImage_Idel;
         ctrl.MovieImage_LeftImage = Sprites("MovieImage_LeftImage");
         ctrl.PlayerPageBGImage = Sprites("PlayerPageBGImage");
         ctrl.PlayerPageBGImage_One = Sprites("PlayerPageBGImage_One");
