@@ -432,9 +432,9 @@ public class GroupCtrl : MonoBehaviour
             // and the ratio is not meaningful.
             VideoWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
             VideoHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
-            float VideoRatio = (float)VideoWidth / VideoHeight;
-            // Narrow videos are fitted to a width of 900. Others are fitted to a height of 545.
-            // For example, 1920×1080 gives a scale of 545/1080 ≈ 0.505 and a width of about 969.
+            float VideoRatio = (float)VideoHeight / VideoWidth;
+            // Videos flatter than the 900×545 box are fitted to a width of 900. Others are fitted
+            // to a height of 545. For example, 1920×1080 gives 900×506.25.
             if (VideoRatio < 0.6055)
             {
                 float scale = 900 / (float)VideoWidth;
@@ -466,9 +466,9 @@ public class GroupCtrl : MonoBehaviour
             int VideoHeight = 0;
             VideoWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
             VideoHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
-            float VideoRatio = (float)VideoWidth / VideoHeight;
-            // The single-screen box is 1142 wide and 710 high. A 1920×1080 video gives a width of
-            // 1920 × 710/1080 ≈ 1262.
+            float VideoRatio = (float)VideoHeight / VideoWidth;
+            // The single-screen box is 1142 wide and 710 high. A 1920×1080 video is fitted to its
+            // width: 1142×642.375.
             if (VideoRatio < 0.621)
             {
                 float scale = 1142 / (float)VideoWidth;

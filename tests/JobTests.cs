@@ -214,9 +214,13 @@ public class JobTests : IDisposable
         Assert.Equal("DeepSea紀錄片", info.PlayMovieName.text);
         Assert.Same(ctrl._avproClass[2].avproGroup[0]._media[0], info.mainPlayer._mediaPlayer);
         Assert.Same(info.mainPlayer._mediaPlayer, ctrl.movieBar_Ctrl[2].PlayingPlayer);
+        Assert.Equal(new Vector2(900, 506.25f), info.Player_Btn.GetComponent<RectTransform>().sizeDelta);
+        Assert.Equal(new Vector2(900, 506.25f), ctrl.PauseVideo_Btn[2].GetComponent<RectTransform>().sizeDelta);
         Tap(Thumbnail(2, 0, 1));
         Assert.Equal("PlayerPageBGImage 1", SpriteOf(info.PlayPage));
         Assert.Same(ctrl._avproClass[2].avproGroup[0]._media[1], info.mainPlayer._mediaPlayer);
+        Assert.Equal(new Vector2(306.5625f, 545), info.Player_Btn.GetComponent<RectTransform>().sizeDelta);
+        Assert.Equal(new Vector2(306.5625f, 545), ctrl.PauseVideo_Btn[2].GetComponent<RectTransform>().sizeDelta);
     }
 
     [Fact]
@@ -231,6 +235,11 @@ public class JobTests : IDisposable
         Assert.Equal("The Whales of the North Sea紀錄片", ctrl.MovieTitle_One.text);
         Assert.Same(ctrl._avproClass[0].avproGroup[0]._media[2], ctrl.mainMovie._mediaPlayer);
         Assert.Same(ctrl.mainMovie._mediaPlayer, ctrl.movieBar_Ctrl_One.PlayingPlayer);
+        Assert.Equal(new Vector2(1142, 642.375f), ctrl.Play_Btn.GetComponent<RectTransform>().sizeDelta);
+        Assert.Equal(new Vector2(1142, 642.375f), ctrl.Pause_Btn_Video.GetComponent<RectTransform>().sizeDelta);
+        Tap(ctrl.MoviePos_One[0].GetChild(3).gameObject);
+        Assert.Equal(new Vector2(399.375f, 710), ctrl.Play_Btn.GetComponent<RectTransform>().sizeDelta);
+        Assert.Equal(new Vector2(399.375f, 710), ctrl.Pause_Btn_Video.GetComponent<RectTransform>().sizeDelta);
     }
 
     [Fact]
