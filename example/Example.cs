@@ -16,9 +16,9 @@ public static class Example
 {
     static GameObject scene;
 
-    public static void Main(string[] args)
+    public static void Main()
     {
-        Build(args.Length > 0 ? args[0] : "localhost", 1883, "kiosk/content");
+        Build("localhost", 1883, "kiosk/content");
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {

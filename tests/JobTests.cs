@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
 using MQTTnet.Server;
+using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -288,31 +289,24 @@ public class JobTests : IDisposable
         LoadSeaAndCity();
         Tap(Thumbnail(1, 0, 0));
         var info = ctrl.groupInfo[1];
-        var player = info.mainPlayer._mediaPlayer;
-        Tap("Play 1");
-        Assert.Equal("playing", player.state);
-        Assert.False(info.Player_Btn.activeSelf);
-        Tap("Pause 1");
-        Assert.Equal("paused", player.state);
-        Assert.True(info.Player_Btn.activeSelf);
-        Assert.False(ctrl.PauseVideo_Btn[1].activeSelf);
-        Tap("Exit 1");
-        Assert.Equal("stopped", player.state);
-        Assert.False(info.PlayPage.activeSelf);
-
+        PlayPauseAndExit(" 1", info.Player_Btn, ctrl.PauseVideo_Btn[1], info.PlayPage, info.mainPlayer._mediaPlayer);
         Tap("Single screen");
         Tap(ctrl.MoviePos_One[0].GetChild(1).gameObject);
-        player = ctrl.mainMovie._mediaPlayer;
-        Tap("Play");
+        PlayPauseAndExit("", ctrl.Play_Btn, ctrl.Pause_Btn_Video, ctrl.PlayPage, ctrl.mainMovie._mediaPlayer);
+    }
+
+    static void PlayPauseAndExit(string station, GameObject play, GameObject pause, GameObject page, MediaPlayer player)
+    {
+        Tap("Play" + station);
         Assert.Equal("playing", player.state);
-        Assert.False(ctrl.Play_Btn.activeSelf);
-        Tap("Pause");
+        Assert.False(play.activeSelf);
+        Tap("Pause" + station);
         Assert.Equal("paused", player.state);
-        Assert.True(ctrl.Play_Btn.activeSelf);
-        Assert.False(ctrl.Pause_Btn_Video.activeSelf);
-        Tap("Exit");
+        Assert.True(play.activeSelf);
+        Assert.False(pause.activeSelf);
+        Tap("Exit" + station);
         Assert.Equal("stopped", player.state);
-        Assert.False(ctrl.PlayPage.activeSelf);
+        Assert.False(page.activeSelf);
     }
 
     [Fact]
