@@ -313,15 +313,15 @@ public class JobTests : IDisposable
     public void ThumbnailsSplitLongTitlesAndCycleLeftSprites()
     {
         LoadSeaAndCity();
-        var rows = new[] { ctrl.moviePos[0].Group_pos[0], ctrl.MoviePos_One[0] };
-        foreach (var row in rows)
+        string[] Texts(Transform label) => new[] { label.GetChild(0).GetComponent<Text>().text, label.GetChild(1).GetComponent<Text>().text };
+        var cycle = new[] { 0, 1, 2, 0 };
+        foreach (var row in new[] { ctrl.moviePos[0].Group_pos[0], ctrl.MoviePos_One[0] })
         {
             var labels = Enumerable.Range(0, 4).Select(k => row.GetChild(k).GetChild(1)).ToArray();
-            var expected = new[] { "MovieImage_LeftImage 0", "MovieImage_LeftImage 1", "MovieImage_LeftImage 2", "MovieImage_LeftImage 0" };
-            Assert.Equal(expected, labels.Select(l => SpriteOf(l.gameObject)));
-            Assert.Equal(new[] { 0, 1, 2, 0 }, Enumerable.Range(0, 4).Select(k => row.GetChild(k).GetComponent<ImageInfo>().s));
-            Assert.Equal(new[] { "", "Deep_Sea" }, new[] { labels[0].GetChild(0), labels[0].GetChild(1) }.Select(t => t.GetComponent<Text>().text ?? ""));
-            Assert.Equal(new[] { "f the North Sea", "The Whales o" }, new[] { labels[2].GetChild(0), labels[2].GetChild(1) }.Select(t => t.GetComponent<Text>().text));
+            Assert.Equal(cycle.Select(s => "MovieImage_LeftImage " + s), labels.Select(l => SpriteOf(l.gameObject)));
+            Assert.Equal(cycle, Enumerable.Range(0, 4).Select(k => row.GetChild(k).GetComponent<ImageInfo>().s));
+            Assert.Equal(new[] { null, "Deep_Sea" }, Texts(labels[0]));
+            Assert.Equal(new[] { "f the North Sea", "The Whales o" }, Texts(labels[2]));
         }
     }
 }
