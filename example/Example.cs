@@ -224,8 +224,9 @@ public static class Example
             for (var p = shown.transform.parent; p != null; p = p.parent)
                 depth++;
             var line = new string(' ', 2 * depth);
-            if (buttons.Contains(shown))
-                line += $"[{buttons.IndexOf(shown)}] ";
+            int number = buttons.IndexOf(shown);
+            if (number >= 0)
+                line += $"[{number}] ";
             line += shown.name;
             var text = shown.GetComponent<Text>();
             if (text != null)

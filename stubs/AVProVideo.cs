@@ -17,7 +17,7 @@ namespace RenderHeads.Media.AVProVideo
         public MediaPlayer Control => this;
         public MediaPlayer Info => this;
 
-        public bool OpenVideoFromFile(FileLocation location, string path, bool autoPlay)
+        public void OpenVideoFromFile(FileLocation location, string path, bool autoPlay)
         {
             using (var file = TagLib.File.Create(path))
             {
@@ -26,7 +26,6 @@ namespace RenderHeads.Media.AVProVideo
             }
             this.path = path;
             state = autoPlay ? "playing" : "stopped";
-            return true;
         }
 
         public int GetVideoWidth() => width;
