@@ -365,9 +365,8 @@ public class GroupCtrl : MonoBehaviour
             mainButtonGroup[Num]._button[a].GetComponent<Image>().sprite = TextImage_Click;
             mainButtonGroup[Num]._button[a].transform.GetComponentInChildren<Text>().color = TxtColor_Click;
 
-            // Uses 870 + w × 290 here, while LoadInfo uses 890 + (count − 1) × 290 for the same
-            // list.
-            MovieGroup[Num].sizeDelta = new Vector2(550, 870 + w * 290);
+            // The same height that LoadInfo gives the list: 890 + (count − 1) × 290.
+            MovieGroup[Num].sizeDelta = new Vector2(550, 890 + w * 290);
             MovieGroup[Num].anchoredPosition = new Vector2(0, 290);
             // UDValue holds the video count and bounds scrolling in Next_Btn.
             UDValue[Num] = D_Info.J_Info[a].M_Class.Count; ;
@@ -428,10 +427,12 @@ public class GroupCtrl : MonoBehaviour
             groupInfo[Num].Player_Btn.SetActive(true);
             int VideoWidth = 0;
             int VideoHeight = 0;
-            // These sizes are valid only once the file has opened. Before that they may be zero
-            // and the ratio is not meaningful.
             VideoWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
             VideoHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
+            // Both sizes are zero until the file has opened, or when it failed to open. The
+            // buttons then keep their size.
+            if (VideoWidth == 0 || VideoHeight == 0)
+                return;
             float VideoRatio = (float)VideoHeight / VideoWidth;
             // Videos flatter than the 900×545 box are fitted to a width of 900. Others are fitted
             // to a height of 545. For example, 1920×1080 gives 900×506.25.
@@ -466,6 +467,8 @@ public class GroupCtrl : MonoBehaviour
             int VideoHeight = 0;
             VideoWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
             VideoHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
+            if (VideoWidth == 0 || VideoHeight == 0)
+                return;
             float VideoRatio = (float)VideoHeight / VideoWidth;
             // The single-screen box is 1142 wide and 710 high. A 1920×1080 video is fitted to its
             // width: 1142×642.375.
@@ -654,6 +657,7 @@ public class GroupCtrl : MonoBehaviour
         _avproClass[0].avproGroup.Clear();
         _avproClass[1].avproGroup.Clear();
         _avproClass[2].avproGroup.Clear();
+        video_Class.Clear();
     }
 
 
