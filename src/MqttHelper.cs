@@ -33,6 +33,9 @@ public class MqttHelper : MonoBehaviour
 
     void Update()
     {
+        // Content that arrives while a load runs waits for it to end; the load reads the list.
+        if (GroupCtrl.instance.JsonLoading)
+            return;
         string text = Interlocked.Exchange(ref message, null);
         if (text != null)
         {

@@ -19,10 +19,18 @@ namespace RenderHeads.Media.AVProVideo
 
         public void OpenVideoFromFile(FileLocation location, string path, bool autoPlay)
         {
-            using (var file = TagLib.File.Create(path))
+            // A file that can't be opened leaves the player without a size, and the load goes on.
+            try
             {
-                width = file.Properties.VideoWidth;
-                height = file.Properties.VideoHeight;
+                using (var file = TagLib.File.Create(path))
+                {
+                    width = file.Properties.VideoWidth;
+                    height = file.Properties.VideoHeight;
+                }
+            }
+            catch (System.Exception e)
+            {
+                Debug.Log(e.Message);
             }
             this.path = path;
             state = autoPlay ? "playing" : "stopped";

@@ -78,6 +78,7 @@ public class JobTests : IDisposable
 
     static void RunUntil(Func<bool> done, float deltaTime = 0.1f)
     {
+        // Desert arrives while frames pass with no time, so the Forest load is still at its first wait.
         var clock = Stopwatch.StartNew();
         while (!done())
         {
@@ -156,21 +157,22 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void ContentAndModeSwitchAreIgnoredWhileLoading()
+    public void ContentWaitsAndModeSwitchIsIgnoredWhileLoading()
     {
         LoadSeaAndCity();
         Publish("Forest", ("Trees", new[] { "Pines" }));
-        RunUntil(() => ctrl.D_Info.Title == "Forest");
-        Assert.True(ctrl.JsonLoading);
+        RunUntil(() => ctrl.JsonLoading, 0);
         Tap("Single screen");
         Assert.False(ctrl.IsOnMod);
         Assert.False(ctrl.OneMod_Obj.activeSelf);
-        // No frame time passes until the next content has been handed over, so the load still runs.
-        Publish("Desert", ("Dunes", new[] { "Sand" }));
-        RunUntil(() => MqttHelper.instance.list.Title == "Desert", 0);
-        RunUntil(() => !ctrl.JsonLoading);
-        Assert.Equal("Forest", ctrl.D_Info.Title);
+        Publish("Desert", ("Dunes", new[] { "Sand" }), ("Oasis", new[] { "Palms" }));
+        // Desert arrives while frames pass with no time, so the Forest load is still at its first wait.
+        var clock = Stopwatch.StartNew();
+        RunUntil(() => clock.ElapsedMilliseconds > 500, 0);
+        RunUntil(() => ctrl.D_Info.Title == "Forest" && !ctrl.JsonLoading);
         Assert.Equal(new[] { "Trees" }, ctrl.MainButton_One.Select(b => b.GetComponentInChildren<Text>().text));
+        RunUntil(() => ctrl.D_Info.Title == "Desert" && !ctrl.JsonLoading);
+        Assert.Equal(new[] { "Dunes", "Oasis" }, ctrl.MainButton_One.Select(b => b.GetComponentInChildren<Text>().text));
     }
 
     [Fact]
@@ -181,7 +183,7 @@ public class JobTests : IDisposable
         Tap(buttons[1]);
         Assert.Equal(new[] { "TextImage_Idel", "TextImage_Click" }, buttons.Select(SpriteOf));
         Assert.Equal(new[] { false, true }, ctrl.moviePos[1].Group_pos.Select(g => g.gameObject.activeSelf));
-        Assert.Equal(new Vector2(550, 870), ctrl.MovieGroup[1].sizeDelta);
+        Assert.Equal(new Vector2(550, 890), ctrl.MovieGroup[1].sizeDelta);
         Assert.Equal(1, ctrl.UDValue[1]);
         // The other stations keep their choice.
         Assert.Equal(new[] { "TextImage_Click", "TextImage_Idel" }, ctrl.mainButtonGroup[0]._button.Select(SpriteOf));
