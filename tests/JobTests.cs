@@ -78,7 +78,6 @@ public class JobTests : IDisposable
 
     static void RunUntil(Func<bool> done, float deltaTime = 0.1f)
     {
-        // Desert arrives while frames pass with no time, so the Forest load is still at its first wait.
         var clock = Stopwatch.StartNew();
         while (!done())
         {
