@@ -414,12 +414,12 @@ public class GroupCtrl : MonoBehaviour
         {
             // The clicked thumbnail is found through the current UI selection, so it must be a
             // child of an ImageInfo object.
-            ImageInfo GameObjectName = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
+            ImageInfo Video_Image_Info = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
 
-            groupInfo[Num].mainPlayer._mediaPlayer = _avproClass[Num].avproGroup[GameObjectName.m]._media[GameObjectName.i];
-            groupInfo[Num].PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage[GameObjectName.s];
+            groupInfo[Num].mainPlayer._mediaPlayer = _avproClass[Num].avproGroup[Video_Image_Info.m]._media[Video_Image_Info.i];
+            groupInfo[Num].PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage[Video_Image_Info.s];
             // The literal "紀錄片" is appended after the title, then all underscores are removed.
-            string bb = D_Info.J_Info[GameObjectName.m].M_Class[GameObjectName.i].title + "紀錄片";
+            string bb = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
             groupInfo[Num].PlayMovieName.text = bb.Replace("_", string.Empty);
             movieBar_Ctrl[Num].PlayingPlayer = groupInfo[Num].mainPlayer._mediaPlayer;
             Debug.Log(Num);
@@ -453,11 +453,11 @@ public class GroupCtrl : MonoBehaviour
         }
         else
         {
-            ImageInfo GameObjectName = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
+            ImageInfo Video_Image_Info = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
 
-            mainMovie._mediaPlayer = _avproClass[Num].avproGroup[GameObjectName.m]._media[GameObjectName.i];
-            PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage_One[GameObjectName.s];
-            string bb = D_Info.J_Info[GameObjectName.m].M_Class[GameObjectName.i].title + "紀錄片";
+            mainMovie._mediaPlayer = _avproClass[Num].avproGroup[Video_Image_Info.m]._media[Video_Image_Info.i];
+            PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage_One[Video_Image_Info.s];
+            string bb = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
             MovieTitle_One.text = bb.Replace("_", string.Empty);
             movieBar_Ctrl_One.PlayingPlayer = mainMovie._mediaPlayer;
             PlayPage.SetActive(true);
