@@ -419,8 +419,8 @@ public class GroupCtrl : MonoBehaviour
             groupInfo[Num].mainPlayer._mediaPlayer = _avproClass[Num].avproGroup[Video_Image_Info.m]._media[Video_Image_Info.i];
             groupInfo[Num].PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage[Video_Image_Info.s];
             // The literal "紀錄片" is appended after the title, then all underscores are removed.
-            string bb = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
-            groupInfo[Num].PlayMovieName.text = bb.Replace("_", string.Empty);
+            string MovieName = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
+            groupInfo[Num].PlayMovieName.text = MovieName.Replace("_", string.Empty);
             movieBar_Ctrl[Num].PlayingPlayer = groupInfo[Num].mainPlayer._mediaPlayer;
             Debug.Log(Num);
             groupInfo[Num].PlayPage.SetActive(true);
@@ -457,8 +457,8 @@ public class GroupCtrl : MonoBehaviour
 
             mainMovie._mediaPlayer = _avproClass[Num].avproGroup[Video_Image_Info.m]._media[Video_Image_Info.i];
             PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage_One[Video_Image_Info.s];
-            string bb = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
-            MovieTitle_One.text = bb.Replace("_", string.Empty);
+            string MovieName = D_Info.J_Info[Video_Image_Info.m].M_Class[Video_Image_Info.i].title + "紀錄片";
+            MovieTitle_One.text = MovieName.Replace("_", string.Empty);
             movieBar_Ctrl_One.PlayingPlayer = mainMovie._mediaPlayer;
             PlayPage.SetActive(true);
             Play_Btn.SetActive(true);
