@@ -103,38 +103,35 @@ public class GroupCtrl : MonoBehaviour
             // Destroy only takes effect at the end of the frame, so the rebuild waits until the
             // old objects are gone.
             yield return new WaitForEndOfFrame();
-            int s = 0;
-            MqttHelper WS;
-            WS = MqttHelper.instance;
+            MqttHelper mqtt = MqttHelper.instance;
             D_Info = new DataInfo();
-            D_Info.J_Info = new JsonInfo[WS.list.Datas.Count];
+            D_Info.J_Info = new JsonInfo[mqtt.list.Datas.Count];
             // There are always three stations. Every per-station array assigned in the inspector
             // must hold at least three entries.
             for (int i = 0; i < 3; i++)
             {
                 // Each station gets one slider value and one player group per category, in the
                 // same order as Datas.
-                slider_Ctrl[i].MoiveValue = new int[WS.list.Datas.Count];
-                for (int j = 0; j < WS.list.Datas.Count; j++)
+                slider_Ctrl[i].MoiveValue = new int[mqtt.list.Datas.Count];
+                for (int j = 0; j < mqtt.list.Datas.Count; j++)
                     _avproClass[i].avproGroup.Add(new AvProGroup());
             }
             yield return new WaitForSeconds(0.1f);
-            for (int i = 0; i < WS.list.Datas.Count; i++)
+            for (int i = 0; i < mqtt.list.Datas.Count; i++)
             {
                 // A freshly allocated array holds only nulls, so this always creates the entry.
                 if (D_Info.J_Info[i] == null)
                     D_Info.J_Info[i] = new JsonInfo();
-                s = WS.list.Datas[i].medias.Count;
-                D_Info.J_Info[i].Main = WS.list.Datas[i].Main;
-                for (int j = 0; j < s; j++)
+                D_Info.J_Info[i].Main = mqtt.list.Datas[i].Main;
+                for (int j = 0; j < mqtt.list.Datas[i].medias.Count; j++)
                 {
                     D_Info.J_Info[i].M_Class.Add(new Movie_Class());
-                    D_Info.J_Info[i].M_Class[j].title = WS.list.Datas[i].medias[j].title;
-                    D_Info.J_Info[i].M_Class[j].ImagePath = WS.list.Datas[i].medias[j].thumbnail;
-                    D_Info.J_Info[i].M_Class[j].urlPath = WS.list.Datas[i].medias[j].url;
+                    D_Info.J_Info[i].M_Class[j].title = mqtt.list.Datas[i].medias[j].title;
+                    D_Info.J_Info[i].M_Class[j].ImagePath = mqtt.list.Datas[i].medias[j].thumbnail;
+                    D_Info.J_Info[i].M_Class[j].urlPath = mqtt.list.Datas[i].medias[j].url;
                 }
             }
-            D_Info.Title = WS.list.Title;
+            D_Info.Title = mqtt.list.Title;
 
 
             yield return new WaitForSeconds(1f);
