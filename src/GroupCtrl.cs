@@ -366,7 +366,7 @@ public class GroupCtrl : MonoBehaviour
             MovieGroup[Num].sizeDelta = new Vector2(550, 890 + w * 290);
             MovieGroup[Num].anchoredPosition = new Vector2(0, 290);
             // UDValue holds the video count and bounds scrolling in Next_Btn.
-            UDValue[Num] = D_Info.J_Info[a].M_Class.Count; ;
+            UDValue[Num] = D_Info.J_Info[a].M_Class.Count;
             SliderOffAllBool(Num, a);
             moviePos[Num].Group_pos[a].gameObject.SetActive(true);
         }
@@ -422,10 +422,8 @@ public class GroupCtrl : MonoBehaviour
             Debug.Log(Num);
             groupInfo[Num].PlayPage.SetActive(true);
             groupInfo[Num].Player_Btn.SetActive(true);
-            int VideoWidth = 0;
-            int VideoHeight = 0;
-            VideoWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
-            VideoHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
+            int VideoWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
+            int VideoHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
             // Both sizes are zero until the file has opened, or when it failed to open. The
             // buttons then keep their size.
             if (VideoWidth == 0 || VideoHeight == 0)
@@ -460,10 +458,8 @@ public class GroupCtrl : MonoBehaviour
             PlayPage.SetActive(true);
             Play_Btn.SetActive(true);
 
-            int VideoWidth = 0;
-            int VideoHeight = 0;
-            VideoWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
-            VideoHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
+            int VideoWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
+            int VideoHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
             if (VideoWidth == 0 || VideoHeight == 0)
                 return;
             float VideoRatio = (float)VideoHeight / VideoWidth;
