@@ -324,8 +324,7 @@ public class GroupCtrl : MonoBehaviour
                     Texture2D picture = web_Image.texture;
                     Sprite sp = Sprite.Create(picture, new Rect(0, 0, picture.width, picture.height), new Vector2(0.8f, 0.8f));
                     Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = sp;
-                    int m = i;
-                    Video_Image.GetComponentInChildren<Button>().onClick.AddListener(delegate { ClickMovie(m); });
+                    Video_Image.GetComponentInChildren<Button>().onClick.AddListener(delegate { ClickMovie(_p); });
 
                 }
 
